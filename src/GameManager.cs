@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 using GalriVo;
-using GalriVo.SudokuJumble;
 using UnityEngine;
 using UnityEngine.UI;
 

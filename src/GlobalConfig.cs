@@ -25,9 +25,9 @@ public class GlobalConfig : MonoBehaviour
     public static float BorderWidth = 0.2f;
     public static float BorderHeight = 0.0515f;
 
-    public static int SudokuPuzzleRange = 101;    //0 for single mode, 101 for 10*10, 102 for 25*25, 103 for 50*50
-    public static int CutPuzzleRange = 201;   //0 for single mode, 201 for Cut
-    public static int UnitPuzzleRange = 201;
+    public static int SudokuPuzzleRange = 3;    // seeds 1..2 shipped
+    public static int CutPuzzleRange = 3;   // seeds 1..2 shipped
+    public static int UnitPuzzleRange = 3;   // seeds 1..2 shipped
 
     public static int UIType = 2; // 0: 4x4 1: 6x6 2: 9x9
 
