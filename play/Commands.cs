@@ -98,7 +98,7 @@ public partial class Stage
 
 	/// <summary>
 	/// The occupied board cells with column and row numbers: the digit, then # locked, * lit or
-	/// ! conflict; + marks an empty cell of the grid.
+	/// ! conflict; on an empty cell, a given number N= or a hint outline o, else + in the grid.
 	/// </summary>
 	public string Board()
 	{
@@ -106,6 +106,11 @@ public partial class Stage
 		foreach (ArithmeticUnit u in UnityEngine.Object.FindObjectsOfType<ArithmeticUnit>())
 			if (u.m_boardPosX >= 0 && Game.HasUnit(u.m_boardPosX, u.m_boardPosY))
 				units[(u.m_boardPosX, u.m_boardPosY)] = u;
+		Dictionary<(int, int), string> marks = new Dictionary<(int, int), string>();
+		foreach (InitNumObject n in UnityEngine.Object.FindObjectsOfType<InitNumObject>())
+			marks[CellOf(n.transform)] = n.numberSpriteFull.sprite.name.Substring(n.numberSpriteFull.sprite.name.Length - 1) + "=";
+		foreach (HintObject h in UnityEngine.Object.FindObjectsOfType<HintObject>())
+			marks[CellOf(h.transform)] = "o ";
 		int length = Game.GetPuzzleLength();
 		int gx = GlobalConfig.BoardSize / 2 - length / 2, gy = GlobalConfig.TopPadding;
 		List<(int, int)> cells = units.Keys.ToList();
@@ -123,18 +128,24 @@ public partial class Stage
 			for (int x = x0; x <= x1; x++) {
 				ArithmeticUnit u;
 				bool grid = x >= gx && x < gx + length && y >= gy && y < gy + length;
+				string mark;
 				if (!units.TryGetValue((x, y), out u)) {
-					sb.Append(grid ? "  +" : "  .");
+					sb.Append(marks.TryGetValue((x, y), out mark) ? " " + mark : grid ? "  +" : "  .");
 					continue;
 				}
-				char mark = u.IsLocked() ? '#' : u.m_symbol.color.Equals(Color.red) ? '!' : u.m_symbol.sprite != null && u.m_symbol.sprite.name.StartsWith("Number-num_on_") ? '*' : ' ';
-				sb.Append(' ').Append(u.Content).Append(mark);
+				sb.Append(' ').Append(u.Content).Append(u.IsLocked() ? '#' : u.m_symbol.color.Equals(Color.red) ? '!' : u.m_symbol.sprite != null && u.m_symbol.sprite.name.StartsWith("Number-num_on_") ? '*' : ' ');
 			}
 			sb.AppendLine();
 		}
 		if (length > 0)
 			sb.AppendLine(string.Format("grid: columns {0}-{1}, rows {2}-{3}", gx, gx + length - 1, gy, gy + length - 1));
 		return sb.ToString();
+	}
+
+	(int, int) CellOf(Transform t)
+	{
+		Vector3 p = (t.position - Game.GetStockOffset()) / GlobalConfig.UnitSize;
+		return (Mathf.RoundToInt(p.x), Mathf.RoundToInt(-p.y));
 	}
 
 	/// <summary>The state, then each active panel with its buttons, toggles and texts.</summary>
@@ -147,12 +158,13 @@ public partial class Stage
 				Button button = b as Button;
 				Slider slider = b as Slider;
 				Text text = b as Text;
+				Text label = button != null && b.transform.childCount > 0 ? b.transform.GetChild(0).GetComponent<Text>() : null;
 				if (button != null)
-					sb.AppendLine(string.Format("  [{0}]{1}", b.name, button.interactable ? "" : " (off)"));
+					sb.AppendLine(string.Format("  [{0}]{1}{2}", b.name, label != null && label.text.Length > 0 ? " " + label.text : "", button.interactable ? "" : " (off)"));
 				else if (slider != null)
 					sb.AppendLine(string.Format("  <{0}> {1}", b.name, slider.value > 0.5f ? "on" : "off"));
-				else if (text != null && text.text.Length > 0)
-					sb.AppendLine(string.Format("  {0}: {1}", b.transform.parent.GetComponent<Button>() != null ? b.transform.parent.name : b.name, text.text));
+				else if (text != null && text.text.Length > 0 && b.transform.parent.GetComponent<Button>() == null)
+					sb.AppendLine(string.Format("  {0}: {1}", b.name, text.text));
 			}
 		}
 		return sb.ToString();

@@ -186,8 +186,11 @@ public partial class Stage
 		for (int i = 0; i < Levels.Length; i++) {
 			int level = i;
 			string name = Levels[i].Substring(0, 1) + Levels[i].Substring(1).ToLower();
-			Button b = Button(levelSelect, name, () => { Game.PlayButtonClickSound(); Scene.SelectLevel(level); }, "UI_LEVEL_" + Levels[i]);
-			Scene.levelPlayingMarks[i] = Child(b.gameObject, name + "Saved", false);
+			Button(levelSelect, name, () => { Game.PlayButtonClickSound(); Scene.SelectLevel(level); }, "UI_LEVEL_" + Levels[i]);
+			Text mark = Label(levelSelect, name + "Saved");
+			mark.text = "saved";
+			mark.gameObject.SetActive(false);
+			Scene.levelPlayingMarks[i] = mark.gameObject;
 		}
 		Button(levelSelect, "LevelBack", () => { Game.PlayButtonClickSound(); Fsm.SendEvent("back to title"); }, "UI_BACK");
 
@@ -204,8 +207,8 @@ public partial class Stage
 		Game.numberHelperButtons = new ToggleButton[9];
 		for (int i = 0; i < 9; i++) {
 			ToggleButton toggle = Child(hud, "Number" + (i + 1)).AddComponent<ToggleButton>();
-			toggle.ButtonOn = Button(toggle.gameObject, "On", () => { });
-			toggle.ButtonOff = Button(toggle.gameObject, "Off", () => { });
+			toggle.ButtonOn = Button(toggle.gameObject, toggle.name + "On", () => { });
+			toggle.ButtonOff = Button(toggle.gameObject, toggle.name + "Off", () => { });
 			toggle.ButtonOn.transform.GetChild(0).GetComponent<Text>().text = toggle.ButtonOff.transform.GetChild(0).GetComponent<Text>().text = (i + 1).ToString();
 			toggle.onClick = new ToggleButton.ToggleEvent();
 			toggle.onClick.AddListener(Game.OnNumberHintToggled);
@@ -260,13 +263,13 @@ public partial class Stage
 		for (int i = 0; i < Levels.Length; i++) {
 			StatsItem item = Child(statsPanel, "Row" + (i + 1)).AddComponent<StatsItem>();
 			item.Difficulty = i;
+			item.TextDifficulty = Child(item.gameObject, "Difficulty").AddComponent<RectTransform>();
 			item.BestTime = Label(item.gameObject, "BestTime");
 			item.AverageTime = Label(item.gameObject, "AverageTime");
 			item.FinishCount = Label(item.gameObject, "FinishCount");
 			item.BestTimeWithHint = Label(item.gameObject, "BestTimeWithHint");
 			item.AverageTimeWithHint = Label(item.gameObject, "AverageTimeWithHint");
 			item.FinishCountWithHint = Label(item.gameObject, "FinishCountWithHint");
-			item.TextDifficulty = Child(item.gameObject, "Difficulty").AddComponent<RectTransform>();
 		}
 		Game.statsMenu = stats;
 
@@ -320,7 +323,9 @@ public partial class Stage
 		menu.TextModes = new[] { Label(panel, "ModeFixed", "UI_MODE_FIXED").gameObject, Label(panel, "ModeUnit", "UI_MODE_UNIT").gameObject };
 		menu.TextDifficulty = Levels.Select(l => Label(panel, "Level" + l, "UI_LEVEL_" + l).gameObject).ToArray();
 		menu.DidUseHint = Label(panel, "HintUsed");
-		menu.CrownIcon = Child(panel, "Crown");
+		Text crown = Label(panel, "Crown");
+		crown.text = "crown";
+		menu.CrownIcon = crown.gameObject;
 		return menu;
 	}
 

@@ -99,8 +99,8 @@ public class Tutorial : MonoBehaviour {
 		m_pieces[6] = pieces[7];
 		m_pieces[7] = pieces[8];
 		m_pieces[8] = pieces[6];
-		// Only slots 0 to 7 are prepared here; slot 8 is left untouched.
-		for(int i = 0; i < 8; i++) {
+		// Every slot is lifted off the board until ShowPiece places it.
+		for(int i = 0; i < 9; i++) {
 			ControlPieces pieceController = m_pieces[i].transform.root.GetComponent<ControlPieces>();
 			pieceController.BeforeDrag();
 		}
