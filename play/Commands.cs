@@ -139,12 +139,20 @@ public partial class Stage
 		}
 		if (length > 0)
 			sb.AppendLine(string.Format("grid: columns {0}-{1}, rows {2}-{3}", gx, gx + length - 1, gy, gy + length - 1));
+		(int, int) top = CellOf(Cameras.GameplayCamera.ViewportToWorldPoint(new Vector3(0, 1, 0)));
+		(int, int) bottom = CellOf(Cameras.GameplayCamera.ViewportToWorldPoint(new Vector3(1, 0, 0)));
+		sb.AppendLine(string.Format("view: columns {0}-{1}, rows {2}-{3}", top.Item1, bottom.Item1, top.Item2, bottom.Item2));
 		return sb.ToString();
 	}
 
 	(int, int) CellOf(Transform t)
 	{
-		Vector3 p = (t.position - Game.GetStockOffset()) / GlobalConfig.UnitSize;
+		return CellOf(t.position);
+	}
+
+	(int, int) CellOf(Vector3 world)
+	{
+		Vector3 p = (world - Game.GetStockOffset()) / GlobalConfig.UnitSize;
 		return (Mathf.RoundToInt(p.x), Mathf.RoundToInt(-p.y));
 	}
 

@@ -120,7 +120,9 @@ public partial class Stage
 		Root("LocalizeManager").AddComponent<LocalizeManager>();
 		Root("SpriteAtlasLoader").AddComponent<SpriteAtlasLoader>().atlasFiles = new[] { "UI/Atlas/Gameplay" };
 
-		GameObject group = Root("CameraGroup");
+		// The cameras' local positions are board coordinates, so their group moves with the board.
+		GameObject stock = Root("StockOffsetObject");
+		GameObject group = Child(stock, "CameraGroup");
 		Camera gameplay = Child(group, "GameplayCamera").AddComponent<Camera>();
 		gameplay.tag = "MainCamera";
 		gameplay.rect = new Rect(0, 0.05f, 1, 0.95f);
@@ -140,7 +142,6 @@ public partial class Stage
 		Cameras.UICamera = uiCamera;
 		Cameras.CameraGroup = group;
 
-		GameObject stock = Root("StockOffsetObject");
 		GameObject sceneObject = Root("Scene");
 		Scene = sceneObject.AddComponent<Scene>();
 		Scene.gameStateFSM = Fsm;
