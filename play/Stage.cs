@@ -109,6 +109,7 @@ public partial class Stage
 		GameObject gmObject = Root("GameManager");
 		Game = gmObject.AddComponent<GameManager>();
 		Fsm = gmObject.AddComponent<PlayMakerFSM>();
+		gmObject.AddComponent<GlobalConfig>();
 
 		GameObject soundObject = Root("SoundManager");
 		Sound = soundObject.AddComponent<SoundManager>();

@@ -6,8 +6,8 @@ using System.Reflection;
 using UnityEngine;
 
 /// <summary>
-/// A fresh start with the scene that play/ builds, the save folder in a new temporary directory,
-/// driven through the same calls as the typed commands.
+/// A fresh start with the scene that play/ builds, the save folder in a new temporary directory and
+/// a fixed random seed, driven through the same calls as the typed commands.
 /// </summary>
 public abstract class SceneTest : IDisposable
 {
@@ -17,8 +17,8 @@ public abstract class SceneTest : IDisposable
 	protected SceneTest()
 	{
 		Application.persistentDataPath = dataPath;
-		UnityEngine.Random.InitState(7);
 		stage = Stage.Build();
+		UnityEngine.Random.InitState(7);
 		stage.Boot();
 	}
 
