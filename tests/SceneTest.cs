@@ -56,6 +56,18 @@ public abstract class SceneTest : IDisposable
 		return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
 	}
 
+	// The `board` text as cell (column, row) -> its 3 characters.
+	protected static Dictionary<(int, int), string> Cells(string board)
+	{
+		string[] lines = board.Split('\n');
+		int x0 = int.Parse(lines[0].Trim().Split(' ')[0]);
+		Dictionary<(int, int), string> cells = new Dictionary<(int, int), string>();
+		foreach (string l in lines.Skip(1).Where(l => l.Length > 4 && char.IsDigit(l[2])))
+			for (int i = 4; i + 3 <= l.Length; i += 3)
+				cells[(x0 + (i - 4) / 3, int.Parse(l.Substring(0, 3)))] = l.Substring(i, 3);
+		return cells;
+	}
+
 	protected string State { get { return stage.Fsm.ActiveStateName; } }
 	protected LevelInfo Level { get { return Field<LevelInfo>(stage.Game, "m_currentLevelInfo"); } }
 
