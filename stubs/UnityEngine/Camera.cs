@@ -65,8 +65,6 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Collider collider;
-		public Vector3 point;
-		public float distance;
 	}
 
 	public static class Physics
@@ -92,7 +90,7 @@ namespace UnityEngine
 					continue;
 				if (near <= best) {
 					best = near;
-					hitInfo = new RaycastHit { collider = box, distance = near, point = ray.origin + ray.direction * near };
+					hitInfo = new RaycastHit { collider = box };
 				}
 			}
 			return hitInfo.collider != null;

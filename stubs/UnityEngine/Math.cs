@@ -58,12 +58,11 @@ namespace UnityEngine
 		}
 	}
 
-	// Elements indexed as in Unity: [row, column], or [row + column * 4].
+	// Elements indexed as in Unity: [row + column * 4].
 	public struct Matrix4x4
 	{
 		public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
 
-		public float this[int row, int column] { get { return this[row + column * 4]; } set { this[row + column * 4] = value; } }
 		public float this[int index]
 		{
 			get {

@@ -28,15 +28,13 @@ namespace UnityEngine
 
 	public class TextMesh : Component
 	{
-		public string text = "";
 		public float characterSize = 1f;
 		public int fontSize;
 	}
 
 	public class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = true; }
+		public void Play() { }
 	}
 
 	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
