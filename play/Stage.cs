@@ -351,7 +351,7 @@ public partial class Stage
 		State("Title").On("select mode", "ModeTutorial").On("stats", "Stats").On("setting", "Setting");
 		State("ModeTutorial").OnEnter(Game.ShowModeTutorial).On("continue", "LevelTutorial");
 		State("LevelTutorial").OnEnter(Game.ShowLevelSelectionTutorial).On("continue", "LevelSelect");
-		State("LevelSelect").On("select level", "CheckContinue").On("back to title", "Title");
+		State("LevelSelect").OnEnter(Scene.UpdateLevelPlayingMarks).On("select level", "CheckContinue").On("back to title", "Title");
 		State("CheckContinue").OnEnter(Game.CheckContinue).On("continue", "LoadLevel").On("cancel", "LevelSelect");
 		State("LoadLevel").OnEnter(Game.LoadLevel).On("load complete", "Cutscene");
 		State("Cutscene").OnEnter(() => {

@@ -36,10 +36,18 @@ public class Scene : MonoBehaviour
 	{
 		m_currentMode = mode;
 		m_currentLevel = m_dataManager.GetLastPlayedDifficulty ();
-		for (int i = 0; i < levelPlayingMarks.Length; i++) {
-			levelPlayingMarks [i].SetActive (m_dataManager.IsLevelPlaying (mode.ToString () + "##" + i.ToString ()));
-		}
 		gameStateFSM.SendEvent ("select mode");
+	}
+
+	/// <summary>
+	/// Shows the mark of each difficulty of the current mode that has a saved game; called whenever
+	/// the level select opens.
+	/// </summary>
+	public void UpdateLevelPlayingMarks ()
+	{
+		for (int i = 0; i < levelPlayingMarks.Length; i++) {
+			levelPlayingMarks [i].SetActive (m_dataManager.IsLevelPlaying (m_currentMode.ToString () + "##" + i.ToString ()));
+		}
 	}
 
 	public void SelectLevel (int level)

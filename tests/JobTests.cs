@@ -139,7 +139,7 @@ public class JobTests : SceneTest
 		Assert.Matches("Timer: 00:0[0-4]", Do("ui"));
 		LevelInfo playing = Level;
 		Assert.StartsWith("state LevelSelect", Do("click Pause", "click Menu", "ui"));
-		// The marks are set when a mode is chosen (Scene.SelectMode).
+		Assert.Contains("EasySaved: saved", Do("ui"));
 		Assert.Contains("EasySaved: saved", Do("click LevelBack", "click FixedMode", "ui"));
 		Do("quit");
 		DataManager saved = new DataManager();

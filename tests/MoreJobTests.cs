@@ -95,7 +95,7 @@ public class MoreJobTests : SceneTest
 		Assert.Equal(ms, Social.ReportedScores["time##0##0"]);
 		Assert.Equal(1, Social.ReportedScores["wins##0##0"]);
 		Assert.Equal(100.0, Social.ReportedProgress["0##0"]);
-		Do("click Home", "click LevelBack");
+		Assert.DoesNotContain("EasySaved", Do("click Home", "ui", "click LevelBack"));
 		Assert.Contains("leaderboards: time##0##0 " + ms + ", wins##0##0 1", Printed(() => Do("click Leaderboard")));
 		Assert.Contains("achievements: 0##0 100%", Printed(() => Do("click Achievements")));
 	}
