@@ -133,9 +133,17 @@ public class CameraManager : MonoBehaviour
             return false;
         }
         m_isAnimating = true;
-        m_animateTargetPos = targetPos;
-        m_animateTargetPos.z = GameplayCamera.transform.localPosition.z;
-        m_animateTargetSize = targetSize;
+        // The target is clamped as ValidateCamera clamps the camera each frame, so it can be
+        // reached.
+        Vector3 pos = GameplayCamera.transform.localPosition;
+        float size = GameplayCamera.orthographicSize;
+        GameplayCamera.transform.localPosition = new Vector3(targetPos.x, targetPos.y, pos.z);
+        GameplayCamera.orthographicSize = targetSize;
+        ValidateCamera();
+        m_animateTargetPos = GameplayCamera.transform.localPosition;
+        m_animateTargetSize = GameplayCamera.orthographicSize;
+        GameplayCamera.transform.localPosition = pos;
+        GameplayCamera.orthographicSize = size;
         m_animationCallback = callback;
         m_animation = ZoomAnimation.None;
         return true;

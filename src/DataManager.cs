@@ -100,10 +100,8 @@ public PlayerData()
         unitModeTutorial = false;
         levelSelectTutorial = false;
         lastPlayedLevel = string.Empty;
-        // These two assignments are crossed: the save version receives GAME_VERSION and the game
-        // version receives SAVEDATA_VERSION.
-        saveDataVersion = GlobalConfig.GAME_VERSION;
-        currentGameVersion = GlobalConfig.SAVEDATA_VERSION;
+        saveDataVersion = GlobalConfig.SAVEDATA_VERSION;
+        currentGameVersion = GlobalConfig.GAME_VERSION;
     }
 }
 public class DataManager

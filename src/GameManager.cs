@@ -980,9 +980,9 @@ public class GameManager : MonoBehaviour
 		float width = m_totalWidth * GlobalConfig.UnitSize;
 
 		m_gameStateFSM.FsmVariables.GetFsmVector3 ("FinalPiecePosition").Value = new Vector3 (xoffset, -yoffset, 0) * GlobalConfig.UnitSize + GetStockOffset () + new Vector3 (0, 0, 17.5f);
-		// By this point all pieces are merged into one ControlPieces, so the first one found is
-		// the whole board.
-		m_gameStateFSM.FsmVariables.GetFsmGameObject ("FinalPiece").Value = FindObjectOfType<ControlPieces> ().gameObject;
+		// By this point all pieces are merged into one ControlPieces, so any piece's holder is
+		// the whole board. The holders it replaced are only destroyed at the end of the frame.
+		m_gameStateFSM.FsmVariables.GetFsmGameObject ("FinalPiece").Value = m_pieces [0].transform.parent.gameObject;
         
 		// Fits the finished board into the result frame. The 640/775 ratio scales the board width
 		// against the screen.
@@ -1016,8 +1016,8 @@ public class GameManager : MonoBehaviour
 		int startx = 0;
 		int starty = 0;
 		// Scans rows top to bottom and uses the first cell as the anchor. That cell must be
-		// solution cell (0,0). The break then skips the rest of that first row, and every later
-		// cell is compared with its offset from the anchor.
+		// solution cell (0,0), and every later cell, the rest of its row included, is compared
+		// with its offset from the anchor.
 		for (int j = 0; j < GlobalConfig.BoardSize; j++) {
 			for (int i = 0; i < GlobalConfig.BoardSize; i++) {
 				if (m_gameboard [i, j] == null)
@@ -1030,7 +1030,7 @@ public class GameManager : MonoBehaviour
 					start = true;
 					startx = i;
 					starty = j;      
-					break;
+					continue;
 				} else {
 					if (m_gameboard [i, j].m_pieceRow + starty != j)
 						return false;
@@ -1587,12 +1587,11 @@ public class GameManager : MonoBehaviour
         }
         int endx = startx + m_puzzleLength;
         int endy = starty + m_puzzleLength;
-        // The check uses ">=", so a grid whose last column or row would land exactly on the final
-        // board index is rejected. This comparison also keeps every index in the loops below
-        // inside m_gameboard.
-        if (endx >= GlobalConfig.BoardSize)
+        // The ends are exclusive, so a grid may end on the final board index. This comparison
+        // keeps every index in the loops below inside m_gameboard.
+        if (endx > GlobalConfig.BoardSize)
             return false;
-        if (endy >= GlobalConfig.BoardSize)
+        if (endy > GlobalConfig.BoardSize)
             return false;
         HashSet<string> counter = new HashSet<string>();
         for (int i = starty; i < endy; i++) {
@@ -1991,11 +1990,12 @@ public class GameManager : MonoBehaviour
 		screenShot.ReadPixels (new Rect (0, 0, 512, 512), 0, 0);
 		RenderTexture.active = oldActiveTexture;
 		byte[] bytes = screenShot.EncodeToPNG ();
+		Destroy (screenShot);
 		File.WriteAllBytes (screenshotfile, bytes);
 		string title = LocalizeManager.Instance.GetLocalizedText ("SHARE_TITLE");
 		string body = LocalizeManager.Instance.GetLocalizedText ("SHARE_BODY_ANDROID");
-		AndroidJavaClass sharePlugin = new AndroidJavaClass ("com.galrivo.seed18android.Seed18Activity");
-		AndroidJavaObject context = sharePlugin.GetStatic<AndroidJavaObject> ("context");
+		using AndroidJavaClass sharePlugin = new AndroidJavaClass ("com.galrivo.seed18android.Seed18Activity");
+		using AndroidJavaObject context = sharePlugin.GetStatic<AndroidJavaObject> ("context");
 		context.Call ("sendMail", "Sudoku Jumble Send Message...", null, title, body, screenshotfile);
 	}
 

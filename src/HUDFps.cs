@@ -42,7 +42,8 @@ public class HUDFps : MonoBehaviour
 		timeleft -= Time.deltaTime;
 		// Adds the instantaneous FPS for this frame, scaled by timeScale, so a paused game
 		// (timeScale 0) adds nothing.
-		accum += Time.timeScale/Time.deltaTime;
+		if (Time.deltaTime > 0)
+			accum += Time.timeScale/Time.deltaTime;
 		frames++;
 	
 		// Interval ended - update GUI text and start new interval

@@ -31,7 +31,7 @@ public class SoundManager : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		// Built in Start, so PlayOneShot by name before then finds no list.
+		// Built in Start, so PlayOneShot by name before then finds no list and plays nothing.
 		soundList = new Dictionary<string, AudioSource>();
 		AudioSource[] sources = this.GetComponentsInChildren<AudioSource>();
 
@@ -66,7 +66,7 @@ public class SoundManager : MonoBehaviour
 			return;
 		}
 
-		if (!soundList.ContainsKey(name))
+		if (soundList == null || !soundList.ContainsKey(name))
 		{
 			// not found
 			return;

@@ -58,10 +58,11 @@ namespace UnityEngine
 		}
 	}
 
-	public class AndroidJavaObject
+	public class AndroidJavaObject : IDisposable
 	{
 		protected readonly string m_className;
 		public AndroidJavaObject(string className) { m_className = className; }
+		public void Dispose() { }
 
 		public void Call(string methodName, params object[] args)
 		{

@@ -165,6 +165,10 @@ public class JobTests : SceneTest
 		Assert.Contains("Wins: 1", ui);
 		Assert.Contains("Crown: crown", ui);
 		Assert.DoesNotContain("RateMenu", ui);
+		// The whole board moves to the result frame, and the camera's move there ends, so a pinch zooms again.
+		Assert.Equal(stage.Fsm.FsmVariables.GetFsmVector3("FinalPiecePosition").Value, Obj.FindObjectOfType<ControlPieces>().transform.position);
+		Func<string, string> view = command => Do(command, "board").Split('\n').Single(l => l.StartsWith("view"));
+		Assert.NotEqual(view("wait 1"), view("zoom 5"));
 
 		Do("click Next", "click Skip", "wait 20"); // slower: no new record
 		ui = Do(SolutionDrags().Append("ui").ToArray());

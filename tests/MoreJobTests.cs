@@ -168,5 +168,7 @@ public class MoreJobTests : SceneTest
 		Assert.True(music.isPlaying);
 		Do("click StatsBack", "click Settings", "click Music");
 		Assert.False(music.isPlaying);
+		Stage.Build(); // a fresh start: a sound asked for before SoundManager's Start is skipped
+		SoundManager.Instance.PlayOneShot("ButtonPressed");
 	}
 }

@@ -8,7 +8,7 @@ namespace GalriVo
 		private static string _GetSystemLocale()
 		{		
 			// Reads the device locale through an Android plugin class.
-			AndroidJavaClass obj = new AndroidJavaClass("com.galrivo.utilities.SystemLocale");
+			using AndroidJavaClass obj = new AndroidJavaClass("com.galrivo.utilities.SystemLocale");
 			if (obj != null)
 			{
 				return (string)obj.CallStatic<string>("_GetSystemLocale");
@@ -57,9 +57,8 @@ namespace GalriVo
 				break;
 				
 			case "zh": // Chinese
-				// Only these two tags give simplified Chinese; "zh-cn" and any other "zh" tag map
-				// to "zh-tw".
-				if (locale == "zh-hans" || locale == "zh-gb")
+				// These tags give simplified Chinese; any other "zh" tag maps to "zh-tw".
+				if (locale == "zh-hans" || locale == "zh-gb" || locale == "zh-cn" || locale == "zh-sg")
 				{
 					locId = "zh-gb";
 				}

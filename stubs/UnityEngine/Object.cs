@@ -52,7 +52,7 @@ namespace UnityEngine
 		public static void DontDestroyOnLoad(Object target) { }
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
-			return Engine.s_behaviours.ToArray().OfType<T>().Where(c => (c as Component).gameObject.activeInHierarchy && !Engine.IsPending(c as Component)).ToArray();
+			return Engine.s_behaviours.ToArray().OfType<T>().Where(c => (c as Component).gameObject.activeInHierarchy).ToArray();
 		}
 		public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 	}
