@@ -71,8 +71,8 @@ public class ArithmeticUnit : MonoBehaviour
         m_freePool = new List<ArithmeticUnit>();
         for (int _i=0; _i < size; _i++)
         {
-            var prefab = Resources.Load<UnityEngine.Object>("Prefabs/ArithmeticUnit");
-            var _go = UnityEngine.Object.Instantiate(prefab) as GameObject;
+            var prefab = Resources.Load<GameObject>("Prefabs/ArithmeticUnit");
+            var _go = UnityEngine.Object.Instantiate(prefab);
             var _au = _go.GetComponent<ArithmeticUnit>();
             _au.gameObject.SetActive(false);
             m_freePool.Add(_au);

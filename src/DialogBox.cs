@@ -23,12 +23,12 @@ public class DialogBox : MonoBehaviour {
 
 		// If the prefab has no DialogBox component, the instance stays without handlers and is not
 		// counted.
-		var temp = Instantiate(Resources.Load<GameObject>("Prefabs/DialogBox")) as GameObject;
-		var dialogBox = temp.GetComponent<DialogBox>();
+		GameObject instantiated = Instantiate(Resources.Load<GameObject>("Prefabs/DialogBox"));
+		var dialogBox = instantiated.GetComponent<DialogBox>();
 		if(dialogBox != null) {
 			dialogBox.buttonConfirm.onClick.AddListener(() => {
 				SoundManager.Instance.PlayOneShot("ButtonPressed");
-				Destroy(temp);
+				Destroy(instantiated);
 				dialogBoxCount--;
 				if(OnConfirm != null) {
 					OnConfirm();
@@ -36,7 +36,7 @@ public class DialogBox : MonoBehaviour {
 			});
 			dialogBox.buttonCancel.onClick.AddListener(() => {
 				SoundManager.Instance.PlayOneShot("ButtonPressed");
-				Destroy(temp);
+				Destroy(instantiated);
 				dialogBoxCount--;
 				if(OnCancel != null) {
 					OnCancel();
@@ -75,7 +75,7 @@ public class DialogBox : MonoBehaviour {
 				dialogBox.buttonClose.gameObject.SetActive(true);
 				dialogBox.buttonClose.onClick.AddListener(() => {
 					SoundManager.Instance.PlayOneShot("ButtonPressed");
-					Destroy(temp);
+					Destroy(instantiated);
 					dialogBoxCount--;
 					// Each handler destroys the dialog before running its callback, so a callback
 					// can open a new dialog without clashing with this one.

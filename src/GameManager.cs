@@ -81,7 +81,7 @@ public class GameManager : MonoBehaviour
 	private Tutorial m_tutorial;
 	public Animator CameraCurtains;
 	private GameObject m_modeTutorial;
-	private GameManager.MarkHelper m_currentMark;
+	private MarkHelper m_currentMark;
 	public GameObject m_boardClickObject;
 	private bool levelinitdone;
 	private bool puzzleGenerationComplete;
@@ -277,7 +277,7 @@ public class GameManager : MonoBehaviour
 	{
 		yield return new WaitForSeconds (delay);
 		GameObject beamEffectObj =
-            Instantiate (Resources.Load<GameObject> ("UI/Effect/LightBeam"), pos, Quaternion.identity) as GameObject;
+            Instantiate (Resources.Load<GameObject> ("UI/Effect/LightBeam"), pos, Quaternion.identity);
 		m_enterGameEffects.Add (beamEffectObj);
 	}
 
@@ -1240,8 +1240,7 @@ public class GameManager : MonoBehaviour
 			m_lastPos = pos;
 			Ray ray = CameraManager.Instance.GameplayCamera.ScreenPointToRay (pos);
 			RaycastHit hit;
-			bool bHit = false;
-			bHit = Physics.Raycast (ray, out hit);
+			bool bHit = Physics.Raycast (ray, out hit);
 			if (!bHit) {
 				// When the ray hits nothing, a sphere cast from a point offset by 20 pixels gives
 				// a tolerance for touches that miss a piece slightly. The sphere radius is the

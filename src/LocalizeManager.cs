@@ -62,7 +62,7 @@ public class LocalizeManager : MonoBehaviour
 		{
 			try
 			{
-				Dictionary<string, string> objLocalizeList = (Dictionary<string, string>)Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(asset.text);
+				Dictionary<string, string> objLocalizeList = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(asset.text);
 				// An empty or unreadable file keeps the previous language loaded and returns
 				// false.
 				if (objLocalizeList.Count > 0)

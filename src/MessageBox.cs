@@ -14,8 +14,7 @@ public class MessageBox : MonoBehaviour
 
 	public static void ShowMessageBox(string message, string buttonText = "", System.Action OnOk = null)
 	{
-		var temp = Resources.Load<GameObject>("Prefabs/MessageBox");
-		GameObject instantiated = Instantiate(temp);
+		GameObject instantiated = Instantiate(Resources.Load<GameObject>("Prefabs/MessageBox"));
 		var messageBox = instantiated.GetComponent<MessageBox>();
 		if(messageBox != null)
 		{

@@ -15,7 +15,7 @@ public class RatingBox : DialogBox {
         // Every button handler destroys the instance and decrements dialogBoxCount once, balancing
         // the single increment below.
         GameObject prefabRate = Resources.Load<GameObject>("Prefabs/RateMenu");
-		GameObject o = (GameObject)Instantiate (prefabRate);
+		GameObject o = Instantiate (prefabRate);
 		RatingBox b = o.GetComponent<RatingBox> ();
 		// If the prefab lacks a RatingBox, the instance stays in the scene and dialogBoxCount is
 		// not incremented.

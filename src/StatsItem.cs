@@ -27,7 +27,7 @@ public class StatsItem : MonoBehaviour {
         {
             string path = "UI/Prefab/TextLevel/" + GlobalConfig.DIFFICULTY[Difficulty];
             GameObject prefab = Resources.Load<GameObject>(path);
-            GameObject obj = (GameObject)Instantiate(prefab);
+            GameObject obj = Instantiate(prefab);
             RectTransform rt = obj.GetComponent<RectTransform>();
             rt.SetParent(TextDifficulty, false);
         }

@@ -158,9 +158,7 @@ public class Tutorial : MonoBehaviour {
 		layerMask = ~layerMask;
 		Ray ray = CameraManager.Instance.GameplayCamera.ScreenPointToRay (pos);
 		RaycastHit hit;
-		bool hasHit = false;
-		
-		hasHit = Physics.Raycast(ray, out hit, Mathf.Infinity, layerMask);
+		bool hasHit = Physics.Raycast(ray, out hit, Mathf.Infinity, layerMask);
 		// On a miss it retries with a sphere cast from a point offset by 20 screen pixels. The
 		// radius is the world distance between the two ray origins, which makes near misses easier
 		// to grab.
@@ -344,7 +342,7 @@ public class Tutorial : MonoBehaviour {
 			float fPosX = (pieceController.XPos + pieceController.Width * 0.5f - 0.5f) * GlobalConfig.UnitSize;
 			float fPosY = (pieceController.YPos + pieceController.Height * 0.5f - 0.5f) * GlobalConfig.UnitSize;
 			Vector3 targetPos = new Vector3(fPosX, -fPosY, 0) + GameManager.Instance.GetStockOffset();
-			var objEf = Instantiate(Resources.Load<GameObject>("UI/Effect/LightBeam"), targetPos, Quaternion.identity) as GameObject;
+			var objEf = Instantiate(Resources.Load<GameObject>("UI/Effect/LightBeam"), targetPos, Quaternion.identity);
 			objEf.transform.SetParent(transform, true);
 		}
 	}

@@ -11,7 +11,7 @@ namespace GalriVo
 			using AndroidJavaClass obj = new AndroidJavaClass("com.galrivo.utilities.SystemLocale");
 			if (obj != null)
 			{
-				return (string)obj.CallStatic<string>("_GetSystemLocale");
+				return obj.CallStatic<string>("_GetSystemLocale");
 			}
 
 			return  string.Empty;		

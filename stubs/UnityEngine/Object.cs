@@ -41,12 +41,12 @@ namespace UnityEngine
 			return go;
 		}
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
-			GameObject go = (GameObject)Instantiate(original);
+			GameObject go = (GameObject)Instantiate((Object)original);
 			go.transform.position = position;
 			go.transform.localRotation = rotation;
-			return go;
+			return (T)(Object)go;
 		}
 		public static void Destroy(Object obj) { Engine.Destroy(obj); }
 		public static void DontDestroyOnLoad(Object target) { }
