@@ -32,8 +32,8 @@ public class ArithmeticUnit : MonoBehaviour
 
     public int m_boardPosX = -1, m_boardPosY = -1;
 
-    private float m_delay1Timer = -1.0f;
-    private float m_delay2Timer = -1.0f;
+    private float m_blinkTimer = -1.0f;
+    private float m_lightUpTimer = -1.0f;
 
     private enum EdgeState
     {
@@ -110,7 +110,7 @@ public class ArithmeticUnit : MonoBehaviour
     {
         m_isLocked = false;
         m_spriteOn = m_spriteOff = null;
-        m_delay1Timer = m_delay2Timer = -1.0f;
+        m_blinkTimer = m_lightUpTimer = -1.0f;
         m_bVerticalDone = m_bHorizontalDone = m_bRegionDone = false;
         m_boardPosX = m_boardPosY = -1;
         m_edgestates.Clear();
@@ -191,10 +191,10 @@ public class ArithmeticUnit : MonoBehaviour
         m_letter.fontSize = (int)(7 / m_letter.characterSize);
         
         // Handle blinking
-        if (m_delay1Timer >= 0.0f)
+        if (m_blinkTimer >= 0.0f)
         {
-            m_delay1Timer -= Time.deltaTime;
-            if (m_delay1Timer < 0.0f)
+            m_blinkTimer -= Time.deltaTime;
+            if (m_blinkTimer < 0.0f)
             {
                 Animator _animator = GetComponent<Animator>();
                 if (_animator != null)
@@ -203,10 +203,10 @@ public class ArithmeticUnit : MonoBehaviour
                 }
             }
         }
-        if (m_delay2Timer >= 0.0f)
+        if (m_lightUpTimer >= 0.0f)
         {
-            m_delay2Timer -= Time.deltaTime;
-            if (m_delay2Timer < 0.0f)
+            m_lightUpTimer -= Time.deltaTime;
+            if (m_lightUpTimer < 0.0f)
             {
                 if (!m_isLocked)
                 {
@@ -270,8 +270,8 @@ public class ArithmeticUnit : MonoBehaviour
     /// </summary>
     public void Matched(MatchType type, int index, int total)
     {
-        m_delay1Timer = index * 0.085f;
-        m_delay2Timer = total * 0.05f + 0.01f;
+        m_blinkTimer = index * 0.085f;
+        m_lightUpTimer = total * 0.05f + 0.01f;
         if (type == MatchType.Vertical)
         {
             m_bVerticalDone = true;

@@ -242,40 +242,39 @@ public class CameraManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Clamps the size first, because the position limits depend on it. _width holds the vertical
-    /// half-extent and _height the horizontal one. The board extends toward negative y and positive
-    /// x.
+    /// Clamps the size first, because the position limits depend on it. The board extends toward
+    /// negative y and positive x.
     /// </summary>
     public void ValidateCamera()
     {
         GameplayCamera.orthographicSize = Mathf.Clamp(GameplayCamera.orthographicSize, m_minOrthoSize, m_maxOrthoSize);
-        float _width = GameplayCamera.orthographicSize;
-        float _height = _width * GameplayCamera.aspect;
+        float _halfHeight = GameplayCamera.orthographicSize;
+        float _halfWidth = _halfHeight * GameplayCamera.aspect;
 
         // Retrieve the position from the center of the camera to border
         float _margin = GameManager.Instance.GetBottomLimit() * GlobalConfig.UnitSize;
         // Check the side we are looking at.  Can not let it go beyond the edge.
-        if (GameplayCamera.transform.localPosition.y > -_width + GlobalConfig.UnitSize*0.5f)
+        if (GameplayCamera.transform.localPosition.y > -_halfHeight + GlobalConfig.UnitSize*0.5f)
         {
-            GameplayCamera.transform.Translate(0, -GameplayCamera.transform.localPosition.y - _width + GlobalConfig.UnitSize*.5f, 0);
+            GameplayCamera.transform.Translate(0, -GameplayCamera.transform.localPosition.y - _halfHeight + GlobalConfig.UnitSize*.5f, 0);
         }
         // For example, with BoardSize 30, UnitSize 1, size 10 and no margin, y stays between -19.5
         // and -9.5. This bound is applied after the top one, so it wins when the view is taller
         // than the board.
-        float _sideLimit = -GlobalConfig.BoardSize * GlobalConfig.UnitSize + _width + GlobalConfig.UnitSize * 0.5f + _margin;
+        float _sideLimit = -GlobalConfig.BoardSize * GlobalConfig.UnitSize + _halfHeight + GlobalConfig.UnitSize * 0.5f + _margin;
         if (GameplayCamera.transform.localPosition.y < _sideLimit)
         {
             GameplayCamera.transform.Translate(0, _sideLimit - GameplayCamera.transform.localPosition.y, 0);
         }
 
         _margin = GameManager.Instance.GetLeftLimit() * GlobalConfig.UnitSize;
-        if (GameplayCamera.transform.localPosition.x < _margin + _height - GlobalConfig.UnitSize * 0.5f)
+        if (GameplayCamera.transform.localPosition.x < _margin + _halfWidth - GlobalConfig.UnitSize * 0.5f)
         {
-            GameplayCamera.transform.Translate(_margin + _height - GameplayCamera.transform.localPosition.x - GlobalConfig.UnitSize * 0.5f, 0, 0);
+            GameplayCamera.transform.Translate(_margin + _halfWidth - GameplayCamera.transform.localPosition.x - GlobalConfig.UnitSize * 0.5f, 0, 0);
         }
         _margin = GameManager.Instance.GetRightLimit() * GlobalConfig.UnitSize;
         // Applied after the left bound, so it wins when the view is wider than the board.
-        _sideLimit = GlobalConfig.BoardSize * GlobalConfig.UnitSize - _height - GlobalConfig.UnitSize * 0.5f - _margin;
+        _sideLimit = GlobalConfig.BoardSize * GlobalConfig.UnitSize - _halfWidth - GlobalConfig.UnitSize * 0.5f - _margin;
         if (GameplayCamera.transform.localPosition.x > _sideLimit)
         {
             GameplayCamera.transform.Translate(_sideLimit - GameplayCamera.transform.localPosition.x, 0, 0);

@@ -407,8 +407,8 @@ public class ControlPieces : MonoBehaviour
     /// </summary>
     public void CheckPossibility(GameManager.MarkHelper mark)
     {
-        List<int> ignoreOpt = new List<int>();
-        List<int> disableOpt = new List<int>();
+        List<int> invalidColumns = new List<int>();
+        List<int> invalidRows = new List<int>();
 
         //Mark invalid options
         for (int i = 0; i < transform.childCount; ++i)
@@ -417,7 +417,7 @@ public class ControlPieces : MonoBehaviour
             LogicPiece piece = obj.GetComponent<LogicPiece>();
             if (piece != null)
             {
-                piece.MarkInvalid(mark, disableOpt, ignoreOpt);
+                piece.MarkInvalid(mark, invalidRows, invalidColumns);
             }
         }
 
@@ -428,7 +428,7 @@ public class ControlPieces : MonoBehaviour
             LogicPiece piece = obj.GetComponent<LogicPiece>();
             if (piece != null)
             {
-                if (piece.CheckPossibility(mark, disableOpt, ignoreOpt))
+                if (piece.CheckPossibility(mark, invalidRows, invalidColumns))
                 {
                     possible = true;
                     break;

@@ -61,7 +61,7 @@ public class ConfigData
     public bool soundEnabled = true;
     public bool timeDisplayed = true;
 
-    public void SetPerferredLoc(string loc)
+    public void SetPreferredLoc(string loc)
     {
         if(LocalizeManager.Instance.LoadLocFile(loc))
         {

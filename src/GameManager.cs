@@ -818,16 +818,16 @@ public class GameManager : MonoBehaviour
 		List<ControlPieces> cplist = new List<ControlPieces> ();
 		ArithmeticUnit[, ] realboard = m_gameboard;
 		if (type == ArithmeticUnit.MatchType.Horizontal) {
-			int minleft = 0;
-			int minright = 0;
-			// minleft and minright feed Matched as distances from the dropped piece. They
-			// presumably stagger the match effect outward from where the player placed it.
+			int maxDistance = 0;
+			int distance = 0;
+			// distance and maxDistance feed Matched as the cell's distance from the dropped piece
+			// and the farthest such distance, so the match effect spreads out from it.
 			if (m_matchObject != null)
-				minleft = Mathf.Max (m_matchObject.XPos - startx, m_puzzleLength - m_matchObject.XPos - m_matchObject.Width);
+				maxDistance = Mathf.Max (m_matchObject.XPos - startx, m_puzzleLength - m_matchObject.XPos - m_matchObject.Width);
 			for (int i = 0; i < m_puzzleLength; i++) {
 				if (m_matchObject != null)
-					minright = Mathf.Max (0, Mathf.Max (m_matchObject.XPos - startx - i, startx + i - m_matchObject.XPos - m_matchObject.Width + 1));
-				realboard [startx + i, starty].Matched (type, minright, minleft);
+					distance = Mathf.Max (0, Mathf.Max (m_matchObject.XPos - startx - i, startx + i - m_matchObject.XPos - m_matchObject.Width + 1));
+				realboard [startx + i, starty].Matched (type, distance, maxDistance);
 				LogicPiece lp = m_pieces [realboard [startx + i, starty].m_blockId];
 				if (lp != null) {
 					ControlPieces cp = lp.transform.parent.gameObject.GetComponent<ControlPieces> ();
@@ -839,14 +839,14 @@ public class GameManager : MonoBehaviour
 				}				
 			}
 		} else if (type == ArithmeticUnit.MatchType.Vertical) {
-			int minup = 0;
-			int mindown = 0;
+			int maxDistance = 0;
+			int distance = 0;
 			if (m_matchObject != null)
-				minup = Mathf.Max (m_matchObject.YPos - starty, m_puzzleLength - m_matchObject.YPos - m_matchObject.Height);
+				maxDistance = Mathf.Max (m_matchObject.YPos - starty, m_puzzleLength - m_matchObject.YPos - m_matchObject.Height);
 			for (int i = 0; i < m_puzzleLength; i++) {
 				if (m_matchObject != null)
-					mindown = Mathf.Max (0, Mathf.Max (m_matchObject.YPos - starty - i, starty + i - m_matchObject.YPos - m_matchObject.Height + 1));
-				realboard [startx, starty + i].Matched (type, mindown, minup);
+					distance = Mathf.Max (0, Mathf.Max (m_matchObject.YPos - starty - i, starty + i - m_matchObject.YPos - m_matchObject.Height + 1));
+				realboard [startx, starty + i].Matched (type, distance, maxDistance);
 				LogicPiece lp = m_pieces [realboard [startx, starty + i].m_blockId];
 				if (lp != null) {
 					ControlPieces cp = lp.transform.parent.gameObject.GetComponent<ControlPieces> ();
@@ -913,8 +913,8 @@ public class GameManager : MonoBehaviour
 			newcp.SetPositionDirectly (minx, miny);
 			newcp.Locked = locked;
 			
-			int andcount = newcp.transform.childCount;
-			for (int i = 0; i < andcount; i++) {
+			int pieceCount = newcp.transform.childCount;
+			for (int i = 0; i < pieceCount; i++) {
 				Transform tf = newcp.transform.GetChild (i);
 				LogicPiece lp = tf.GetComponent<LogicPiece> ();
 				if (lp != null) {
@@ -1362,8 +1362,8 @@ public class GameManager : MonoBehaviour
 		newcp.SetPositionDirectly (minx, miny);
 		newcp.Locked = locked;
 		
-		int andcount = newcp.transform.childCount;
-		for (int i = 0; i < andcount; i++) {
+		int pieceCount = newcp.transform.childCount;
+		for (int i = 0; i < pieceCount; i++) {
 			Transform tf = newcp.transform.GetChild (i);
 			LogicPiece lp = tf.GetComponent<LogicPiece> ();
 			if (lp != null) {
@@ -1715,11 +1715,11 @@ public class GameManager : MonoBehaviour
 					newobj.transform.localPosition = new Vector3 (x * GlobalConfig.UnitSize, -y * GlobalConfig.UnitSize, 0) + GetStockOffset ();
 					HintObject ho = newobj.GetComponent<HintObject> ();
 					if (ho != null) {
-						bool l = index % m_totalHeight == 0 || !m_currentLevelInfo.hints [i].Contains (index - 1);
-						bool r = (index + 1) % m_totalHeight == 0 || !m_currentLevelInfo.hints [i].Contains (index + 1);
-						bool u = index / m_totalHeight == 0 || !m_currentLevelInfo.hints [i].Contains (index - m_totalHeight);
-						bool d = index / m_totalHeight == m_totalWidth - 1 || !m_currentLevelInfo.hints [i].Contains (index + m_totalHeight);
-						ho.Init (l, r, u, d);
+						bool up = index % m_totalHeight == 0 || !m_currentLevelInfo.hints [i].Contains (index - 1);
+						bool down = (index + 1) % m_totalHeight == 0 || !m_currentLevelInfo.hints [i].Contains (index + 1);
+						bool left = index / m_totalHeight == 0 || !m_currentLevelInfo.hints [i].Contains (index - m_totalHeight);
+						bool right = index / m_totalHeight == m_totalWidth - 1 || !m_currentLevelInfo.hints [i].Contains (index + m_totalHeight);
+						ho.Init (up, down, left, right);
 					}
 				}
 			}

@@ -58,13 +58,13 @@ public class InitNumObject : MonoBehaviour
     public void SetNumber(string s)
     {
         m_content = s;
-        var numberSprite = SpriteAtlasLoader.Instance.getSprite("UI/Atlas/Gameplay", "Number-num_overlay_" + s);
-        if (numberSprite != null)
+        var sprite = SpriteAtlasLoader.Instance.getSprite("UI/Atlas/Gameplay", "Number-num_overlay_" + s);
+        if (sprite != null)
         {
             if (this.numberSprite != null)
-                this.numberSprite.sprite = numberSprite;
+                this.numberSprite.sprite = sprite;
             if (this.numberSpriteFull != null)
-                this.numberSpriteFull.sprite = numberSprite;
+                this.numberSpriteFull.sprite = sprite;
         }
     }
 }

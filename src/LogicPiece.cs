@@ -62,14 +62,14 @@ public class LogicPiece : MonoBehaviour
         var index = 0;
         // The outer loop runs over width and the inner over height, so units is read column by
         // column. children is indexed [column, row].
-        for (var piece_y = 0; piece_y < width; piece_y++)
+        for (var piece_x = 0; piece_x < width; piece_x++)
         {
-            for (var piece_x = 0; piece_x < height; piece_x++)
+            for (var piece_y = 0; piece_y < height; piece_y++)
             {
                 var id = units[index++];
                 if (id < 0)
                 {
-                    children[piece_y, piece_x] = null;
+                    children[piece_x, piece_y] = null;
                     continue;
                 }
                 var unit = ArithmeticUnit.GetFreeUnit();
@@ -79,45 +79,45 @@ public class LogicPiece : MonoBehaviour
                     return;
                 }
                 unit.name = table[id].ToString();
-                children[piece_y, piece_x] = unit;
+                children[piece_x, piece_y] = unit;
                 unit.transform.SetParent(transform);
-                unit.transform.localPosition = new Vector3(piece_y * GlobalConfig.UnitSize, -piece_x * GlobalConfig.UnitSize, 0);
+                unit.transform.localPosition = new Vector3(piece_x * GlobalConfig.UnitSize, -piece_y * GlobalConfig.UnitSize, 0);
                 // When hide is set, the content is "?" while the name still carries the real
                 // value.
-                children[piece_y, piece_x].Content = hide ? "?" : table[id].ToString();
-                children[piece_y, piece_x].m_blockId = this.id;
-                children[piece_y, piece_x].m_row = piece_x;
-                children[piece_y, piece_x].m_column = piece_y;
-                children[piece_y, piece_x].m_pieceIndex = id;
+                children[piece_x, piece_y].Content = hide ? "?" : table[id].ToString();
+                children[piece_x, piece_y].m_blockId = this.id;
+                children[piece_x, piece_y].m_row = piece_y;
+                children[piece_x, piece_y].m_column = piece_x;
+                children[piece_x, piece_y].m_pieceIndex = id;
                 // Row and column within the puzzle come from the piece index. With a puzzle length
                 // of 9, id 20 gives row 2 and column 2.
-                children[piece_y, piece_x].m_pieceRow = id % GameManager.Instance.GetPuzzleLength();
-                children[piece_y, piece_x].m_pieceColumn = id / GameManager.Instance.GetPuzzleLength();
+                children[piece_x, piece_y].m_pieceRow = id % GameManager.Instance.GetPuzzleLength();
+                children[piece_x, piece_y].m_pieceColumn = id / GameManager.Instance.GetPuzzleLength();
                 // Region index is built from column / baseWidth plus (row / baseHeight) *
                 // baseHeight.
-                children[piece_y, piece_x].m_pieceRegion = (children[piece_y, piece_x].m_pieceColumn / GameManager.Instance.GetBaseWidth()) + (children[piece_y, piece_x].m_pieceRow / GameManager.Instance.GetBaseHeight() * GameManager.Instance.GetBaseHeight());
+                children[piece_x, piece_y].m_pieceRegion = (children[piece_x, piece_y].m_pieceColumn / GameManager.Instance.GetBaseWidth()) + (children[piece_x, piece_y].m_pieceRow / GameManager.Instance.GetBaseHeight() * GameManager.Instance.GetBaseHeight());
                 unit.Init();
             }
         }
 
         // A second pass runs after every child exists, so the neighbour checks see the whole
         // piece.
-        for (var piece_y = 0; piece_y < width; piece_y++)
+        for (var piece_x = 0; piece_x < width; piece_x++)
         {
-            for (var piece_x = 0; piece_x < height; piece_x++)
+            for (var piece_y = 0; piece_y < height; piece_y++)
             {
-                if (children[piece_y, piece_x] == null)
+                if (children[piece_x, piece_y] == null)
                     continue;
                 // Edges are shown only toward a neighbouring cell of the same piece, which draws
                 // the joins inside the piece.
-                if (piece_y > 0 && children[piece_y - 1, piece_x] != null)
-                    children[piece_y, piece_x].ShowEdge(ArithmeticUnit.EdgeType.Left);
-                if (piece_y < width - 1 && children[piece_y + 1, piece_x] != null)
-                    children[piece_y, piece_x].ShowEdge(ArithmeticUnit.EdgeType.Right);
-                if (piece_x > 0 && children[piece_y, piece_x - 1] != null)
-                    children[piece_y, piece_x].ShowEdge(ArithmeticUnit.EdgeType.Up);
-                if (piece_x < Height - 1 && children[piece_y, piece_x + 1] != null)
-                    children[piece_y, piece_x].ShowEdge(ArithmeticUnit.EdgeType.Down);
+                if (piece_x > 0 && children[piece_x - 1, piece_y] != null)
+                    children[piece_x, piece_y].ShowEdge(ArithmeticUnit.EdgeType.Left);
+                if (piece_x < width - 1 && children[piece_x + 1, piece_y] != null)
+                    children[piece_x, piece_y].ShowEdge(ArithmeticUnit.EdgeType.Right);
+                if (piece_y > 0 && children[piece_x, piece_y - 1] != null)
+                    children[piece_x, piece_y].ShowEdge(ArithmeticUnit.EdgeType.Up);
+                if (piece_y < Height - 1 && children[piece_x, piece_y + 1] != null)
+                    children[piece_x, piece_y].ShowEdge(ArithmeticUnit.EdgeType.Down);
             }
         }
 

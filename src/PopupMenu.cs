@@ -17,7 +17,7 @@ public class PopupMenu : MonoBehaviour {
 	/// Shared by all popups: the camera group is hidden while at least one popup is open and shown
 	/// again when the count returns to 0.
 	/// </summary>
-	static int m_sPopedCounter = 0;
+	static int m_sPoppedCounter = 0;
 
 	public void Open()
 	{
@@ -26,8 +26,8 @@ public class PopupMenu : MonoBehaviour {
 	
 	public void Close()
 	{
-		m_sPopedCounter--;
-		if(m_sPopedCounter == 0)
+		m_sPoppedCounter--;
+		if(m_sPoppedCounter == 0)
 		{
 			CameraManager.Instance.CameraGroup.SetActive(true);
 		}
@@ -41,11 +41,11 @@ public class PopupMenu : MonoBehaviour {
 	/// </summary>
 	public void OnOpen()
 	{
-		if(m_sPopedCounter == 0)
+		if(m_sPoppedCounter == 0)
 		{
 			CameraManager.Instance.CameraGroup.SetActive(false);
 		}
-		m_sPopedCounter++;
+		m_sPoppedCounter++;
 	}
 	
 	/// <summary>

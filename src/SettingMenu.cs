@@ -158,7 +158,7 @@ public class SettingMenu : MonoBehaviour {
         }
 
         // Only stores the locale and relabels the button; other text is not reloaded here.
-        m_configs.SetPerferredLoc("en-us");
+        m_configs.SetPreferredLoc("en-us");
         UpdateLocaleButton();
     }
 
@@ -170,7 +170,7 @@ public class SettingMenu : MonoBehaviour {
             localeMenu.Close();
         }
 
-        m_configs.SetPerferredLoc("zh-tw");
+        m_configs.SetPreferredLoc("zh-tw");
         UpdateLocaleButton();
     }
 
@@ -182,7 +182,7 @@ public class SettingMenu : MonoBehaviour {
             localeMenu.Close();
         }
 
-        m_configs.SetPerferredLoc("zh-gb");
+        m_configs.SetPreferredLoc("zh-gb");
         UpdateLocaleButton();
     }
 
@@ -194,7 +194,7 @@ public class SettingMenu : MonoBehaviour {
             localeMenu.Close();
         }
 
-        m_configs.SetPerferredLoc("ja");
+        m_configs.SetPreferredLoc("ja");
         UpdateLocaleButton();
     }
 

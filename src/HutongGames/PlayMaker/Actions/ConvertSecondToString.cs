@@ -60,11 +60,11 @@ namespace HutongGames.PlayMaker.Actions
                 int second = Mathf.FloorToInt(floatVariable.Value);
                 // Truncates the fraction, so 0.9999 gives 999, never 1000.
                 int mill = Mathf.FloorToInt((floatVariable.Value - second) * 1000);
-                int minite = second / 60;
+                int minute = second / 60;
                 second = second % 60;
-                int hour = minite / 60;
-                minite = minite % 60;
-				stringVariable.Value = String.Format(format.Value, hour, minite, second, mill);
+                int hour = minute / 60;
+                minute = minute % 60;
+				stringVariable.Value = String.Format(format.Value, hour, minute, second, mill);
 			}
 		}
 	}
