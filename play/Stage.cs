@@ -342,7 +342,7 @@ public partial class Stage
 		return Fsm.AddState(name).OnEnter(() => ShowPanels(name));
 	}
 
-	// GameManager's game-state machine (DESIGN §5).
+	// GameManager's game-state machine.
 	void BuildGraph(Animator door)
 	{
 		FsmVariables vars = Fsm.FsmVariables;

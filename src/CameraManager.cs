@@ -62,7 +62,6 @@ public class CameraManager : MonoBehaviour
 
     void Awake()
     {
-        // Original singleton check.
         if (_instance == null)
         {
             DontDestroyOnLoad(gameObject);

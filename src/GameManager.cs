@@ -582,7 +582,7 @@ public class GameManager : MonoBehaviour
 	public int GetBottomLimit ()
 	{
 		if (GlobalConfig.UIType == 2) {
-			return GlobalConfig.BoardSize - m_puzzleLength - 4 - GlobalConfig.BottomPadding [m_puzzleSizeType];
+			return GlobalConfig.BoardSize - m_puzzleLength - GlobalConfig.TopPadding - GlobalConfig.BottomPadding [m_puzzleSizeType];
 		}
 		return 0;
 	}
